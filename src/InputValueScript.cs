@@ -71,9 +71,9 @@ public class InputValueScript : MonoBehaviour {
 			ShowMaxValueError ();
 		} else {
 			listener.RecordValue (step.valueId, text);
-			listener.OnStepComplete ();
-
-			listener = null; // Prevent multiple calls
+			StepListener completedListener = listener;
+			listener = null; // Prevent multiple calls, before the next step may hand in its own listener
+			completedListener.OnStepComplete ();
 		}
 	}
 
