@@ -87,9 +87,12 @@ public class Host
     public void Frame()
     {
         Deliver();
-        foreach (MonoBehaviour script in Components<MonoBehaviour>().Where(script => script.enabled && started.Add(script)))
+        foreach (MonoBehaviour script in Components<MonoBehaviour>())
         {
-            Call(script, "Start");
+            if (script.enabled && started.Add(script))
+            {
+                Call(script, "Start");
+            }
         }
         foreach (MonoBehaviour script in Components<MonoBehaviour>().Where(script => script.enabled && started.Contains(script)))
         {
@@ -114,7 +117,7 @@ public class Host
         }
         else if (name == "Empty")
         {
-            new GameObject("EmptyScene", typeof(EmptySceneScript));
+            new GameObject("EmptyScene").AddComponent<EmptySceneScript>();
         }
     }
 
@@ -260,9 +263,13 @@ public class Host
         return screen.ToString();
     }
 
-    private static GameObject Make(string name, Transform parent, params Type[] components)
+    private static GameObject Make(string name, Transform parent, bool ui = false)
     {
-        GameObject made = new GameObject(name, components);
+        GameObject made = new GameObject(name);
+        if (ui)
+        {
+            made.AddComponent<RectTransform>();
+        }
         if (parent != null)
         {
             made.transform.SetParent(parent, false);
@@ -270,9 +277,9 @@ public class Host
         return made;
     }
 
-    private static GameObject Ui(string name, Transform parent, params Type[] components)
+    private static GameObject Ui(string name, Transform parent)
     {
-        return Make(name, parent, components.Append(typeof(RectTransform)).ToArray());
+        return Make(name, parent, true);
     }
 
     private static GameObject Sized(GameObject made, float x, float y)
@@ -281,9 +288,9 @@ public class Host
         return made;
     }
 
-    private static CanvasGroup Group(string name, Transform canvas, bool shown, params Type[] scripts)
+    private static CanvasGroup Group(string name, Transform canvas, bool shown)
     {
-        CanvasGroup group = Ui(name, canvas, scripts.Append(typeof(CanvasGroup)).ToArray()).GetComponent<CanvasGroup>();
+        CanvasGroup group = Ui(name, canvas).AddComponent<CanvasGroup>();
         group.alpha = shown ? 1 : 0;
         group.interactable = group.blocksRaycasts = shown;
         return group;
@@ -291,98 +298,114 @@ public class Host
 
     private static ToggleButtonScript Toggle(string name, Transform canvas, float y)
     {
-        GameObject button = Ui(name, canvas, typeof(Button), typeof(Animator), typeof(ToggleButtonScript));
+        GameObject button = Ui(name, canvas);
         button.transform.localPosition = new Vector3(480, y, 0);
-        return button.GetComponent<ToggleButtonScript>();
+        button.AddComponent<Button>();
+        button.AddComponent<Animator>();
+        return button.AddComponent<ToggleButtonScript>();
     }
 
     private static void BuildMain()
     {
         Transform canvas = Ui("Canvas", null).transform;
-        Ui("BackButton", canvas, typeof(Button));
-        Ui("TapToFocusButton", canvas, typeof(Button));
+        Ui("BackButton", canvas).AddComponent<Button>();
+        Ui("TapToFocusButton", canvas).AddComponent<Button>();
         CanvasGroup warningGroup = Group("WarningGroup", canvas, true);
-        Ui("Warning", warningGroup.transform, typeof(Button));
+        Ui("Warning", warningGroup.transform).AddComponent<Button>();
 
-        CanvasGroup inputValueGroup = Group("InputValueGroup", canvas, false, typeof(InputValueScript));
-        Transform field = Ui("InputField", inputValueGroup.transform, typeof(InputField), typeof(Animator)).transform;
-        Ui("Prompt", field, typeof(Text));
-        Ui("Diagram", field, typeof(Image));
-        Ui("UnitsText", field, typeof(Text));
-        Ui("ErrorText", field, typeof(Text));
-        Ui("Text", Ui("ContinueButton", field, typeof(Button)).transform, typeof(Text));
+        CanvasGroup inputValueGroup = Group("InputValueGroup", canvas, false);
+        GameObject field = Ui("InputField", inputValueGroup.transform);
+        field.AddComponent<InputField>();
+        field.AddComponent<Animator>();
+        Ui("Prompt", field.transform).AddComponent<Text>();
+        Ui("Diagram", field.transform).AddComponent<Image>();
+        Ui("UnitsText", field.transform).AddComponent<Text>();
+        Ui("ErrorText", field.transform).AddComponent<Text>();
+        GameObject continueButton = Ui("ContinueButton", field.transform);
+        continueButton.AddComponent<Button>();
+        Ui("Text", continueButton.transform).AddComponent<Text>();
 
-        CanvasGroup listGroup = Group("ListGroup", canvas, false, typeof(ListScript));
-        Ui("Prompt", listGroup.transform, typeof(Text));
+        CanvasGroup listGroup = Group("ListGroup", canvas, false);
+        Ui("Prompt", listGroup.transform).AddComponent<Text>();
         Transform listArea = Ui("ScrollableArea", Ui("ScrollView", Ui("Border", listGroup.transform).transform).transform).transform;
-        Ui("ColumnHeaderA", Sized(Ui("HeaderCellA", listArea), 450, 100).transform, typeof(Text));
-        Ui("ColumnHeaderB", Sized(Ui("HeaderCellB", listArea), 450, 100).transform, typeof(Text));
+        Ui("ColumnHeaderA", Sized(Ui("HeaderCellA", listArea), 450, 100).transform).AddComponent<Text>();
+        Ui("ColumnHeaderB", Sized(Ui("HeaderCellB", listArea), 450, 100).transform).AddComponent<Text>();
         Ui("ItemContainer", listArea);
 
-        CanvasGroup gridGroup = Group("GridGroup", canvas, false, typeof(GridScript));
-        Ui("Prompt", gridGroup.transform, typeof(Text));
+        CanvasGroup gridGroup = Group("GridGroup", canvas, false);
+        Ui("Prompt", gridGroup.transform).AddComponent<Text>();
         Ui("ScrollableArea", Sized(Ui("ScrollView", gridGroup.transform), 900, 1200).transform);
 
-        CanvasGroup descriptionGroup = Group("DescriptionGroup", canvas, false, typeof(DescriptionScript));
-        Ui("Description", descriptionGroup.transform, typeof(Text));
+        CanvasGroup descriptionGroup = Group("DescriptionGroup", canvas, false);
+        Ui("Description", descriptionGroup.transform).AddComponent<Text>();
 
         CanvasGroup promptGroup = Group("OpenOrClosedPromptGroup", canvas, false);
-        Ui("OpenButton", promptGroup.transform, typeof(Button));
-        Ui("ClosedButton", promptGroup.transform, typeof(Button));
+        Ui("OpenButton", promptGroup.transform).AddComponent<Button>();
+        Ui("ClosedButton", promptGroup.transform).AddComponent<Button>();
 
         // Prefabs are assets, not part of the scene: they sit under an inactive root.
         Transform prefabs = Make("Prefabs", null).transform;
         prefabs.gameObject.SetActive(false);
-        GameObject listItem = Sized(Ui("ListItem", prefabs, typeof(Button)), 900, 120);
-        Ui("Text", Ui("CellA", listItem.transform).transform, typeof(Text));
-        Ui("Text", Ui("CellB", listItem.transform).transform, typeof(Text));
-        GameObject gridItem = Ui("GridItem", prefabs, typeof(Button));
-        Ui("Image", gridItem.transform, typeof(Image));
+        GameObject listItem = Sized(Ui("ListItem", prefabs), 900, 120);
+        listItem.AddComponent<Button>();
+        Ui("Text", Ui("CellA", listItem.transform).transform).AddComponent<Text>();
+        Ui("Text", Ui("CellB", listItem.transform).transform).AddComponent<Text>();
+        GameObject gridItem = Ui("GridItem", prefabs);
+        gridItem.AddComponent<Button>();
+        Ui("Image", gridItem.transform).AddComponent<Image>();
         GameObject arrow = Make("Arrow", prefabs);
         foreach (string part in new[] { "arrow_start", "arrow_end", "arrow_middle" })
         {
-            Make(part, arrow.transform, typeof(Renderer));
+            Make(part, arrow.transform).AddComponent<Renderer>();
         }
+        GameObject text = Make("Text", prefabs);
+        text.AddComponent<TextMesh>();
+        text.AddComponent<Renderer>();
         GameObject screwdriver = Make("Screwdriver", prefabs);
-        Make("Screwdriver Animation", Make("TransformWrapper", screwdriver.transform).transform, typeof(Animator), typeof(Renderer));
+        GameObject screwdriverAnimation = Make("Screwdriver Animation", Make("TransformWrapper", screwdriver.transform).transform);
+        screwdriverAnimation.AddComponent<Animator>();
+        screwdriverAnimation.AddComponent<Renderer>();
 
         GameObject modelHost = Make("TransparentModelHost", Make("ARCamera", null).transform);
-        GameObject manager = Make("VuforiaManager", null, typeof(VuforiaManagerScript), typeof(OverlayBuilderScript));
+        GameObject manager = Make("VuforiaManager", null);
+        VuforiaManagerScript script = manager.AddComponent<VuforiaManagerScript>();
+        OverlayBuilderScript overlayBuilder = manager.AddComponent<OverlayBuilderScript>();
         GameObject korpus = Make("Korpus", manager.transform);
         foreach (string part in new[] { "back", "middle", "top_thickness", "top_edge" })
         {
-            Make(part, korpus.transform, typeof(Renderer));
+            Make(part, korpus.transform).AddComponent<Renderer>();
         }
-        GameObject scales = Make("Scales", manager.transform, typeof(Animator), typeof(Renderer));
+        GameObject scales = Make("Scales", manager.transform);
+        scales.AddComponent<Renderer>();
         string dataSets = Path.Combine(Application.streamingAssetsPath, "QCAR");
         foreach (string file in Directory.Exists(dataSets) ? Directory.GetFiles(dataSets, "*.xml") : new string[0])
         {
-            Make("Target:" + Path.GetFileNameWithoutExtension(file), manager.transform, typeof(SettableObjectTargetBehaviour));
+            Make("Target:" + Path.GetFileNameWithoutExtension(file), manager.transform).AddComponent<SettableObjectTargetBehaviour>();
         }
 
-        OverlayBuilderScript overlayBuilder = manager.GetComponent<OverlayBuilderScript>();
         overlayBuilder.ArrowPrefab = arrow;
-        overlayBuilder.TextPrefab = Make("Text", prefabs, typeof(TextMesh), typeof(Renderer));
+        overlayBuilder.TextPrefab = text;
         overlayBuilder.TransparentModelHost = modelHost;
         overlayBuilder.ScrewdriverPrefab = screwdriver;
         overlayBuilder.Korpus = korpus;
-        overlayBuilder.DrillHolePrefab = Make("DrillHole", prefabs, typeof(Renderer));
-        overlayBuilder.DashedLinePrefab = Make("DashedLine", prefabs, typeof(Renderer));
-        overlayBuilder.ScalesAnimator = scales.GetComponent<Animator>();
-        listGroup.GetComponent<ListScript>().ListItemPrefab = listItem;
-        gridGroup.GetComponent<GridScript>().GridItemPrefab = gridItem;
+        overlayBuilder.DrillHolePrefab = Make("DrillHole", prefabs);
+        overlayBuilder.DrillHolePrefab.AddComponent<Renderer>();
+        overlayBuilder.DashedLinePrefab = Make("DashedLine", prefabs);
+        overlayBuilder.DashedLinePrefab.AddComponent<Renderer>();
+        overlayBuilder.ScalesAnimator = scales.AddComponent<Animator>();
 
-        VuforiaManagerScript script = manager.GetComponent<VuforiaManagerScript>();
         script.warningGroup = warningGroup;
         script.inputValueGroup = inputValueGroup;
         script.listGroup = listGroup;
         script.gridGroup = gridGroup;
         script.descriptionGroup = descriptionGroup;
         script.openOrClosedPromptGroup = promptGroup;
-        script.inputValueScript = inputValueGroup.GetComponent<InputValueScript>();
-        script.listScript = listGroup.GetComponent<ListScript>();
-        script.gridScript = gridGroup.GetComponent<GridScript>();
-        script.descriptionScript = descriptionGroup.GetComponent<DescriptionScript>();
+        script.inputValueScript = inputValueGroup.gameObject.AddComponent<InputValueScript>();
+        script.listScript = listGroup.gameObject.AddComponent<ListScript>();
+        script.listScript.ListItemPrefab = listItem;
+        script.gridScript = gridGroup.gameObject.AddComponent<GridScript>();
+        script.gridScript.GridItemPrefab = gridItem;
+        script.descriptionScript = descriptionGroup.gameObject.AddComponent<DescriptionScript>();
         script.sideButtonScript = Toggle("SideButton", canvas, -300);
         script.pauseButtonScript = Toggle("PauseButton", canvas, -450);
         script.lightButtonScript = Toggle("LightButton", canvas, -600);

@@ -3,7 +3,6 @@
  * of Transforms. Nothing is drawn. The loaded scene is the list of root objects, which the host
  * fills and clears.
  */
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -41,18 +40,11 @@ namespace UnityEngine
 
         private readonly List<Component> components = new List<Component>();
 
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             roots.Add(this);
-            Attach(Array.IndexOf(components, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform());
-            foreach (Type type in components)
-            {
-                if (type != typeof(RectTransform))
-                {
-                    Attach((Component)Activator.CreateInstance(type));
-                }
-            }
+            Attach(new Transform());
         }
 
         public Transform transform { get; private set; }
@@ -81,6 +73,9 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>
+        /// Host: a RectTransform takes the place of the object's Transform.
+        /// </summary>
         public T AddComponent<T>() where T : Component, new()
         {
             return (T)Attach(new T());
@@ -166,6 +161,7 @@ namespace UnityEngine
             component.gameObject = this;
             if (component is Transform)
             {
+                components.Remove(transform);
                 transform = (Transform)component;
             }
             components.Add(component);
