@@ -93,7 +93,7 @@ namespace Vuforia
     public class ObjectTargetBehaviour : TrackableBehaviour
     {
         /// <summary>
-        /// Host: the length, width and height set.
+        /// The length, width and height set.
         /// </summary>
         public Vector3 size;
 

@@ -125,7 +125,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        private Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 
         public float speed = 1;
 
@@ -148,13 +148,6 @@ namespace UnityEngine
         {
             bool value;
             return bools.TryGetValue(name, out value) && value;
-        }
-
-        internal override Component Clone()
-        {
-            Animator copy = (Animator)base.Clone();
-            copy.bools = new Dictionary<string, bool>(bools);
-            return copy;
         }
     }
 
