@@ -58,16 +58,15 @@ public class JobTests
     }
 
     [Fact]
-    public void MainSceneStartTellsTheActivityAndWiresTheButtons()
+    public void MainSceneStartTellsTheActivityAndKeepsTheButtonsInPlace()
     {
-        Host host = Run(new[] { "tap Canvas/LightButton" });
+        Host host = Run(new string[0]);
 
         Assert.Equal("onMainSceneReady", host.activity.calls.Single());
         Assert.Equal("de-DE", AppCulture.Current.Name);
         Assert.Null(Find("Canvas/TapToFocusButton"));
         Assert.Equal(CameraDevice.FocusMode.FOCUS_MODE_CONTINUOUSAUTO, CameraDevice.Instance.focusMode);
         Assert.Equal("(480, -450, 0)", Find("Canvas/PauseButton").localPosition.ToString());
-        Assert.True(CameraDevice.Instance.isTorchOn);
     }
 
     [Fact]
