@@ -57,7 +57,8 @@ public class Host
             switch (words[0])
             {
                 case "tap":
-                    Tap(rest);
+                    string[] tap = rest.Split(' ');
+                    Tap(tap[0], tap.Length > 1 ? int.Parse(tap[1]) : 1);
                     break;
                 case "type":
                     Type(rest);
@@ -160,13 +161,17 @@ public class Host
     }
 
     /// <summary>
-    /// Taps the active button at path unless a canvas group on the way refuses taps.
+    /// Taps the n-th of the active buttons at path, same-named siblings counted in their order,
+    /// unless a canvas group on the way refuses taps.
     /// </summary>
-    private static void Tap(string path)
+    private static void Tap(string path, int n)
     {
-        GameObject target = GameObject.Find(path);
-        Button button = target == null ? null : target.GetComponent<Button>();
-        if (button == null || !Reachable(target))
+        int slash = path.LastIndexOf('/');
+        GameObject parent = slash < 0 ? null : GameObject.Find(path.Substring(0, slash));
+        Button button = parent == null ? null : parent.transform.Cast<Transform>()
+            .Where(child => child.gameObject.name == path.Substring(slash + 1) && child.gameObject.activeInHierarchy)
+            .Select(child => child.GetComponent<Button>()).Where(found => found != null).ElementAtOrDefault(n - 1);
+        if (button == null || !Reachable(button.gameObject))
         {
             Console.WriteLine("nothing to tap at " + path);
             return;
