@@ -16,8 +16,8 @@ public class JobTests
     private static readonly string OpenOnly = JsonDocument.Parse(Document).RootElement.GetProperty("open").GetRawText();
 
     private const string OpenButton = "tap Canvas/OpenOrClosedPromptGroup/OpenButton";
-    private const string ListRow = "tap Canvas/ListGroup/Border/ScrollView/ScrollableArea/ItemContainer/ListItem(Clone) 3";
-    private const string GridItem = "tap Canvas/GridGroup/ScrollView/ScrollableArea/GridItem(Clone) 4";
+    private const string ListRow = "tap Canvas/ListGroup/Border/ScrollView/ScrollableArea/ItemContainer/ListItem(Clone) 2";
+    private const string GridItem = "tap Canvas/GridGroup/ScrollView/ScrollableArea/GridItem(Clone) 3";
     private static readonly string[] ToRecognition = { OpenButton, "type 19", "type 4", ListRow, GridItem };
     private static readonly string[] ToDimension = ToRecognition.Append("track TRACKED").ToArray();
     private static readonly string[] ToMontiert = { "tap Canvas/OpenOrClosedPromptGroup/ClosedButton", "track TRACKED" };
@@ -143,8 +143,8 @@ public class JobTests
         Assert.Contains("ColumnHeaderA \"Aufschlag\"  ColumnHeaderB \"Abstand\"  <ListItem(Clone)>  Text \"18mm\"  Text \"3mm\"  <ListItem(Clone)>  Text \"16mm\"  Text \"5mm\"", host.Screen());
 
         host.Do(ListRow);
-        Assert.Equal("14", Recorded()["o"]);
-        Assert.Equal("7", Recorded()["d"]);
+        Assert.Equal("16", Recorded()["o"]);
+        Assert.Equal("5", Recorded()["d"]);
         Assert.Contains("[GridGroup]  Prompt \"Welchen Öffnungswinkel hat das Scharnier?\"", host.Screen());
     }
 
@@ -158,7 +158,7 @@ public class JobTests
         Assert.True(items[3].localPosition.y < items[2].localPosition.y && items[2].localPosition.y == items[0].localPosition.y);
 
         host.Do(GridItem);
-        Assert.Equal("165", Recorded()["a"]);
+        Assert.Equal("155", Recorded()["a"]);
         Assert.Contains("Description \"Richten Sie die Kamera auf die Türkante.\"", host.Screen());
     }
 
@@ -187,8 +187,8 @@ public class JobTests
         Assert.Contains("DrillHole(Clone) position (0.215, 1, 0) rotation (90, 0, 0)", screen);
         Assert.Contains("Text(Clone) \"21,5 mm, 13 mm tief\" position (0.108, 0.9, 0)", screen);
         Assert.Contains("Text(Clone) \"Ø 35 mm\" position (0.215, 1.2, 0)", screen);
-        Assert.Contains("Text(Clone) \"7 mm Abstand, 165°\" position (0.215, 1.4, 0)", screen);
-        Assert.Contains("Korpus position (-0.14, 0, -0.19) rotation (0, 180, 0) scale (1, 1, 1)", screen);
+        Assert.Contains("Text(Clone) \"5 mm Abstand, 155°\" position (0.215, 1.4, 0)", screen);
+        Assert.Contains("Korpus position (-0.16, 0, -0.19) rotation (0, 180, 0) scale (1, 1, 1)", screen);
         Assert.Null(Hinge());
 
         host.Do("tap Canvas/SideButton");
@@ -196,7 +196,7 @@ public class JobTests
         screen = host.Screen();
         Assert.Contains("Arrow(Clone) position (5, 1, 0) rotation (0, 180, 0)", screen);
         Assert.Contains("DrillHole(Clone) position (4.785, 1, 0)", screen);
-        Assert.Contains("Korpus position (5.14, 0, -0.19) rotation (0, 180, 0) scale (-1, 1, 1)", screen);
+        Assert.Contains("Korpus position (5.16, 0, -0.19) rotation (0, 180, 0) scale (-1, 1, 1)", screen);
     }
 
     [Fact]
