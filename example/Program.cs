@@ -14,7 +14,7 @@ public static class Program
     public static void Main(string[] args)
     {
         string file = args.First(arg => !arg.StartsWith("--"));
-        Host host = new Host(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../..")), File.ReadAllText(file), !args.Contains("--no-flash"), !args.Contains("--no-autofocus"));
+        Host host = new Host(Path.GetDirectoryName(Path.GetFullPath(file)), File.ReadAllText(file), !args.Contains("--no-flash"), !args.Contains("--no-autofocus"));
         Console.Write(host.Screen());
         string action;
         while ((action = Console.ReadLine()) != null)
