@@ -169,9 +169,7 @@ public class Host
     {
         int slash = path.LastIndexOf('/');
         GameObject parent = slash < 0 ? null : GameObject.Find(path.Substring(0, slash));
-        IEnumerable<Transform> siblings = slash < 0 ? GameObject.roots.Select(root => root.transform)
-            : parent == null ? Enumerable.Empty<Transform>() : parent.transform.Cast<Transform>();
-        Button button = siblings
+        Button button = parent == null ? null : parent.transform.Cast<Transform>()
             .Where(child => child.gameObject.name == path.Substring(slash + 1) && child.gameObject.activeInHierarchy)
             .Select(child => child.GetComponent<Button>()).Where(found => found != null).ElementAtOrDefault(n - 1);
         if (button == null || !Reachable(button.gameObject))
