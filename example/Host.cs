@@ -58,7 +58,7 @@ public class Host
             switch (words[0])
             {
                 case "tap":
-                    Match tap = Regex.Match(rest, @"^(.*?)(?: (\d+))?$");
+                    Match tap = Regex.Match(rest, @"^(.*?)(?: (\d{1,9}))?$");
                     Tap(tap.Groups[1].Value, tap.Groups[2].Success ? int.Parse(tap.Groups[2].Value) : 1);
                     break;
                 case "type":
