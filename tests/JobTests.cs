@@ -187,7 +187,7 @@ public class JobTests
         Assert.Contains("DrillHole(Clone) position (0.215, 1, 0) rotation (90, 0, 0)", screen);
         Assert.Contains("Text(Clone) \"21,5 mm, 13 mm tief\" position (0.108, 0.9, 0)", screen);
         Assert.Contains("Text(Clone) \"Ø 35 mm\" position (0.215, 1.2, 0)", screen);
-        Assert.Contains("Text(Clone) \"5 mm Abstand, 155°\" position (0.215, 1.4, 0)", screen);
+        Assert.Contains("Text(Clone) \"16 mm Aufschlag, 5 mm Abstand, 155°\" position (0.215, 1.4, 0)", screen);
         Assert.Contains("Korpus position (-0.16, 0, -0.19) rotation (0, 180, 0) scale (1, 1, 1)", screen);
         Assert.Null(Hinge());
 
