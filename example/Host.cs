@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using Vuforia;
@@ -58,8 +57,8 @@ public class Host
             switch (words[0])
             {
                 case "tap":
-                    Match tap = Regex.Match(rest, @"^(.*?)(?: (\d{1,9}))?$");
-                    Tap(tap.Groups[1].Value, tap.Groups[2].Success ? int.Parse(tap.Groups[2].Value) : 1);
+                    string[] tap = rest.Split(' ');
+                    Tap(tap[0], tap.Length > 1 ? int.Parse(tap[1]) : 1);
                     break;
                 case "type":
                     Type(rest);
