@@ -99,8 +99,8 @@ public class ListScript : MonoBehaviour
 	{
 		if(step == null || listener == null) { return; }
 
-        listener.RecordValue(step.valueIdA, valueA.ToString(AppCulture.Current));
-        listener.RecordValue(step.valueIdB, valueB.ToString(AppCulture.Current));
+        listener.RecordValue(step.valueIdA, valueA.ToString());
+        listener.RecordValue(step.valueIdB, valueB.ToString());
         listener.OnStepComplete();
     }
 }

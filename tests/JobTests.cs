@@ -139,12 +139,12 @@ public class JobTests
     [Fact]
     public void ListShowsRowsWithUnitsAndRecordsBothValuesOfARow()
     {
-        Host host = Run(ToRecognition.Take(3).ToArray());
-        Assert.Contains("ColumnHeaderA \"Aufschlag\"  ColumnHeaderB \"Abstand\"  <ListItem(Clone)>  Text \"18mm\"  Text \"3mm\"  <ListItem(Clone)>  Text \"16mm\"  Text \"5mm\"", host.Screen());
+        Host host = Run(ToRecognition.Take(3).ToArray(), Document.Replace("[18, 3, 16, 5, 14, 7]", "[18, 3, 2.5, 1.5, 14, 7]"));
+        Assert.Contains("ColumnHeaderA \"Aufschlag\"  ColumnHeaderB \"Abstand\"  <ListItem(Clone)>  Text \"18mm\"  Text \"3mm\"  <ListItem(Clone)>  Text \"2.5mm\"  Text \"1.5mm\"", host.Screen());
 
         host.Do(ListRow);
-        Assert.Equal("16", Recorded()["o"]);
-        Assert.Equal("5", Recorded()["d"]);
+        Assert.Equal(2.5, new Equation().Evaluate("o", Recorded()));
+        Assert.Equal(1.5, new Equation().Evaluate("d", Recorded()));
         Assert.Contains("[GridGroup]  Prompt \"Welchen Öffnungswinkel hat das Scharnier?\"", host.Screen());
     }
 
