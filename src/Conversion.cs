@@ -72,7 +72,7 @@ public class Conversion {
         
         public double Convert(Dictionary<string, string> inputValues) {
             // first find the relevant range
-            double inputValue = double.Parse(inputValues[inputVariable]);
+            double inputValue = double.Parse(inputValues[inputVariable], System.Globalization.CultureInfo.InvariantCulture);
             string equationString = null;
             foreach (Range range in ranges) {
                 if (inputValue >= range.Min

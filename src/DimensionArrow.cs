@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using SimpleJSON;
 
@@ -24,7 +25,7 @@ public class DimensionArrow
             string offsetStr = jsonObject["offset"].Value;
             string[] parts = offsetStr.Split(',');
 
-            offset = new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]));
+            offset = new Vector3(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
             hasOffset = true;
             Debug.Log("Arrow has offset (" + offset.x + "," + offset.y + "," + offset.z + ")");
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using SimpleJSON;
 using UnityEngine;
 using Assets.Scripts.Utilities;
@@ -93,7 +94,7 @@ public class DimensionOverlayStep : Step
         {
             string key = convert.name;
             var value = convert.Convert(inputValues);
-            inputValues[key] = value.ToString();
+            inputValues[key] = value.ToString(CultureInfo.InvariantCulture);
         }
         
         foreach (DimensionArrow arrow in arrows)
@@ -145,9 +146,9 @@ public class DimensionOverlayStep : Step
         Vector3 vec = new Vector3();
         var vecParts = vectorString.Split(',');
 
-        vec.x = float.Parse(vecParts[0]);
-        vec.y = float.Parse(vecParts[1]);
-        vec.z = float.Parse(vecParts[2]);
+        vec.x = float.Parse(vecParts[0], CultureInfo.InvariantCulture);
+        vec.y = float.Parse(vecParts[1], CultureInfo.InvariantCulture);
+        vec.z = float.Parse(vecParts[2], CultureInfo.InvariantCulture);
         return vec;
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using SimpleJSON;
 using UnityEngine;
 
@@ -15,6 +16,6 @@ public class DrillHole
 
         string rot = jsonObject["rotation"].Value;
         string[] rotParts = rot.Split(',');
-        rotation = new Vector3(float.Parse(rotParts[0]), float.Parse(rotParts[1]), float.Parse(rotParts[2]));
+        rotation = new Vector3(float.Parse(rotParts[0], CultureInfo.InvariantCulture), float.Parse(rotParts[1], CultureInfo.InvariantCulture), float.Parse(rotParts[2], CultureInfo.InvariantCulture));
     }
 }

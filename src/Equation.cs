@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 public class Equation
@@ -73,7 +74,7 @@ public class Equation
                 }
                 else
                 {
-                    numbers.Add(double.Parse(currentNumber.ToString()));
+                    numbers.Add(double.Parse(currentNumber.ToString(), CultureInfo.InvariantCulture));
                 }
                 
                 currentNumber.Length = 0;
@@ -134,7 +135,7 @@ public class Equation
 
         if (currentNumber.Length > 0)
         {
-            numbers.Add(double.Parse(currentNumber.ToString()));
+            numbers.Add(double.Parse(currentNumber.ToString(), CultureInfo.InvariantCulture));
         }
 
         return ProcessOperations(numbers, operations);

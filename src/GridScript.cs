@@ -78,7 +78,7 @@ public class GridScript : MonoBehaviour {
 		}
 		ClearGridItems ();
 
-		listener.RecordValue (step.valueId, value.ToString ());
+		listener.RecordValue (step.valueId, value.ToString (System.Globalization.CultureInfo.InvariantCulture));
 
 		listener.OnStepComplete ();
 	}

@@ -70,7 +70,7 @@ public class InputValueScript : MonoBehaviour {
 		} else if (d > step.maxValue) {
 			ShowMaxValueError ();
 		} else {
-			listener.RecordValue (step.valueId, text);
+			listener.RecordValue (step.valueId, d.ToString (System.Globalization.CultureInfo.InvariantCulture));
 			StepListener completedListener = listener;
 			listener = null; // Prevent multiple calls, before the next step may hand in its own listener
 			completedListener.OnStepComplete ();

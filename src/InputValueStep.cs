@@ -17,8 +17,8 @@ public class InputValueStep : Step {
         prompt = jsonObject["prompt"].Value;
         imageSource = jsonObject["image_source"].Value;
         unitString = jsonObject["unit_string"].Value;
-        minValue = double.Parse(jsonObject["min_value"].Value);
-        maxValue = double.Parse(jsonObject["max_value"].Value);
+        minValue = double.Parse(jsonObject["min_value"].Value, System.Globalization.CultureInfo.InvariantCulture);
+        maxValue = double.Parse(jsonObject["max_value"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
         stringProvider.LocalizeString(ref prompt);
         stringProvider.LocalizeString(ref continueString);

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using System.Globalization;
 using Assets.Scripts.Utilities;
 
 public class ListScript : MonoBehaviour
@@ -99,8 +100,8 @@ public class ListScript : MonoBehaviour
 	{
 		if(step == null || listener == null) { return; }
 
-        listener.RecordValue(step.valueIdA, valueA.ToString());
-        listener.RecordValue(step.valueIdB, valueB.ToString());
+        listener.RecordValue(step.valueIdA, valueA.ToString(CultureInfo.InvariantCulture));
+        listener.RecordValue(step.valueIdB, valueB.ToString(CultureInfo.InvariantCulture));
         listener.OnStepComplete();
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using SimpleJSON;
 using UnityEngine;
 using Assets.Scripts.Utilities;
@@ -41,9 +42,9 @@ public class MontiertStep : Step
         string[] parts = vectorString.Split(',');
         return new Vector3()
         {
-            x = float.Parse(parts[0]),
-            y = float.Parse(parts[1]),
-            z = float.Parse(parts[2])
+            x = float.Parse(parts[0], CultureInfo.InvariantCulture),
+            y = float.Parse(parts[1], CultureInfo.InvariantCulture),
+            z = float.Parse(parts[2], CultureInfo.InvariantCulture)
         };
     }
 

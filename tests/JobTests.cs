@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -30,6 +31,20 @@ public class JobTests
             host.Do(action);
         }
         return host;
+    }
+
+    private static Host RunOnDevice(string culture, string[] actions, string json)
+    {
+        CultureInfo device = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo(culture);
+        try
+        {
+            return Run(actions, json);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = device;
+        }
     }
 
     private static Dictionary<string, string> Recorded()
@@ -121,6 +136,9 @@ public class JobTests
         host.Do("type 30");
         Assert.Contains("ErrorText \"max. 26mm\"", host.Screen());
         Assert.Empty(Recorded());
+
+        string fractional = Document.Replace("\"max_value\": 26 }", "\"max_value\": 26.5 }");
+        Assert.Contains("ErrorText \"max. 26,5mm\"", RunOnDevice("de-DE", new[] { OpenButton, "type 27" }, fractional).Screen());
     }
 
     [Fact]
@@ -197,6 +215,13 @@ public class JobTests
         Assert.Contains("Arrow(Clone) position (5, 1, 0) rotation (0, 180, 0)", screen);
         Assert.Contains("DrillHole(Clone) position (4.785, 1, 0)", screen);
         Assert.Contains("Korpus position (5.16, 0, -0.19) rotation (0, 180, 0) scale (-1, 1, 1)", screen);
+
+        screen = RunOnDevice("de-DE", ToDimension.Select(action => action == "type 19" ? "type 17,5" : action).ToArray(), Document.Replace("[18, 3, 16, 5, 14, 7]", "[18, 3, 2.5, 1.5, 14, 7]").Replace("\"20,0,0\"", "\"20.5,0,0\"")
+            .Replace("\"90,0,0\"", "\"90.5,0,0\"").Replace("\"left_corrections\": \"0,0,0\", \"right_corrections\": \"0,0,0\",", "\"left_corrections\": \"0.5,0,0\", \"right_corrections\": \"0,0,0\",")).Screen();
+        Assert.Contains("DashedLine(Clone) position (0.22, 0, 0) rotation (0, 0, 0) scale (0.205, 1, 1)", screen);
+        Assert.Contains("DrillHole(Clone) position (0.22, 1, 0) rotation (90.5, 0, 0)", screen);
+        Assert.Contains("Text(Clone) \"21,5 mm, 12,5 mm tief\"", screen);
+        Assert.Contains("Text(Clone) \"2,5 mm Aufschlag, 1,5 mm Abstand, 155°\"", screen);
     }
 
     [Fact]
@@ -213,6 +238,8 @@ public class JobTests
         Assert.Equal("started hinge_right", Tracker());
         host.Do("track TRACKED");
         Assert.Contains("Screwdriver(Clone) position (9.55, 0.28, 0.6)", host.Screen());
+
+        Assert.Contains("Screwdriver(Clone) position (0.45, 0.1, 0.6) rotation (0, 90, 45)", RunOnDevice("de-DE", ToMontiert, Document).Screen());
     }
 
     [Fact]
