@@ -314,7 +314,7 @@ public class OverlayBuilderScript : MonoBehaviour {
 	private static float AngleBetweenVectors(float ax, float ay, float az, float bx, float by, float bz) {
 		float lengthA = LengthOfVector (ax, ay, az);
 		float lengthB = LengthOfVector (bx, by, bz);
-		return Mathf.Acos (DotProduct (ax, ay, az, bx, by, bz) / (lengthA * lengthB)) * 180 / Mathf.PI;
+		return Mathf.Acos (Mathf.Clamp (DotProduct (ax, ay, az, bx, by, bz) / (lengthA * lengthB), -1, 1)) * 180 / Mathf.PI;
 	}
 
 	private static float LengthOfVector(float x, float y, float z) {

@@ -239,7 +239,8 @@ public class JobTests
         host.Do("track TRACKED");
         Assert.Contains("Screwdriver(Clone) position (9.55, 0.28, 0.6)", host.Screen());
 
-        Assert.Contains("Screwdriver(Clone) position (0.45, 0.1, 0.6) rotation (0, 90, 45)", RunOnDevice("de-DE", ToMontiert, Document).Screen());
+        string level = RunOnDevice("de-DE", ToMontiert, Document.Replace("\"0,1,-1\"", "\"1,0,1\"")).Screen();
+        Assert.Contains("Screwdriver(Clone) position (0.45, 0.1, 0.6) rotation (0, -45, 0)", level);
     }
 
     [Fact]
