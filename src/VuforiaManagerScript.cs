@@ -345,7 +345,8 @@ public class VuforiaManagerScript : MonoBehaviour, StepListener, Assets.Scripts.
             mTrackableBehaviour.UnregisterTrackableEventHandler(this);
         }
         
-        mTrackableBehaviour = transform.Find("Target:" + experience.vuforiaDataSetName).GetComponent<SettableObjectTargetBehaviour>();
+        Transform target = transform.Find("Target:" + experience.vuforiaDataSetName);
+        mTrackableBehaviour = target == null ? null : target.GetComponent<SettableObjectTargetBehaviour>();
 
         if (mTrackableBehaviour != null)
         {

@@ -102,6 +102,8 @@ public class JobTests
         Assert.Contains("[InputValueGroup]  Prompt \"Wie dick ist die Tür?\"", host.Screen());
         Assert.Equal("Hinges", TrackerManager.Instance.GetTracker<ObjectTracker>().GetDataSets().Single(set => set.isActive).name);
         Assert.DoesNotContain("[OpenOrClosedPromptGroup]", host.Screen());
+
+        Assert.Contains("Prompt \"Wie dick ist die Tür?\"", Run(new string[0], OpenOnly.Replace("\"Hinges\"", "\"Kitchen\"")).Screen());
     }
 
     [Fact]
