@@ -280,6 +280,7 @@ public class VuforiaManagerScript : MonoBehaviour, StepListener, Assets.Scripts.
 			{
                 hingeJson = root;
                 isShowingOpenOrClosedPrompt = true;
+                currentStepIndex = -1;
                 ShowGroup(openOrClosedPromptGroup);
                 return;
 			}

@@ -323,6 +323,11 @@ public class JobTests
 
         Assert.Equal("closeUnity", Run(new[] { "escape" }, OpenOnly).activity.calls.Last());
         Assert.Equal("closeUnity", Run(ToMontiert.Append("tap Canvas/BackButton").ToArray()).activity.calls.Last());
+
+        Host reloaded = Run(ToDimension);
+        reloaded.UnitySendMessage("VuforiaManager", "StartExperienceFromJson", Document);
+        reloaded.Do("escape");
+        Assert.Equal("closeUnity", reloaded.activity.calls.Last());
     }
 
     [Fact]
