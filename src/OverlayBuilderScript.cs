@@ -37,6 +37,7 @@ public class OverlayBuilderScript : MonoBehaviour {
 		if (this.hingePrefabName != null) {
 			if (hingePrefabName != this.hingePrefabName) {
 				Destroy (transparentHinge); // Destroy the old hinge prefab - we want the new one
+				this.hingePrefabName = null;
 			} else {
 				// Make existing transparentHinge visible
 				transparentHinge.transform.localPosition = hingePosition;
@@ -48,10 +49,10 @@ public class OverlayBuilderScript : MonoBehaviour {
 			}
 		}
 		GameObject hingePrefab = (GameObject)Resources.Load ("prefabs/" + hingePrefabName, typeof(GameObject));
-		this.hingePrefabName = hingePrefabName;
 		Debug.Log (hingePrefab == null ? "Couldn't find " + hingePrefabName + " prefab!" : "Found " + hingePrefabName + " prefab!");
 
 		transparentHinge = (GameObject) Object.Instantiate (hingePrefab);
+		this.hingePrefabName = hingePrefabName;
 		// Take down the transform for later use
 		hingePosition = transparentHinge.transform.localPosition;
 		hingeScale = transparentHinge.transform.localScale;
