@@ -51,7 +51,7 @@ public class OverlayBuilderScript : MonoBehaviour {
 		GameObject hingePrefab = (GameObject)Resources.Load ("prefabs/" + hingePrefabName, typeof(GameObject));
 		Debug.Log (hingePrefab == null ? "Couldn't find " + hingePrefabName + " prefab!" : "Found " + hingePrefabName + " prefab!");
 
-		transparentHinge = (GameObject) Object.Instantiate (hingePrefab);
+		transparentHinge = Object.Instantiate (hingePrefab);
 		this.hingePrefabName = hingePrefabName;
 		// Take down the transform for later use
 		hingePosition = transparentHinge.transform.localPosition;
@@ -405,7 +405,7 @@ public class OverlayBuilderScript : MonoBehaviour {
 		}
 
 		// Flip the whole thing for the opposite hinge
-		return new Vector3 ((float)(xDistance < 0 ? 180 : 0), angleToTurn, angleBetweensides);
+		return new Vector3 (xDistance < 0 ? 180 : 0, angleToTurn, angleBetweensides);
 	}
 
 }

@@ -126,8 +126,8 @@ public class VuforiaManagerScript : MonoBehaviour, StepListener, Assets.Scripts.
             pauseButtonScript.transform.localPosition = lightButtonScript.transform.localPosition;
         }
 
-        Button openButton = (Button)openOrClosedPromptGroup.transform.Find("OpenButton").GetComponent<Button>();
-        Button closedButton = (Button)openOrClosedPromptGroup.transform.Find("ClosedButton").GetComponent<Button>();
+        Button openButton = openOrClosedPromptGroup.transform.Find("OpenButton").GetComponent<Button>();
+        Button closedButton = openOrClosedPromptGroup.transform.Find("ClosedButton").GetComponent<Button>();
 
         // Both buttons choose one variant of hingeJson. The choice only works while hingeJson is
         // set.
@@ -152,7 +152,7 @@ public class VuforiaManagerScript : MonoBehaviour, StepListener, Assets.Scripts.
             tapToFocusButton.onClick.AddListener(OnFocusClick);
         }
 
-        Button warningButton = ((Button)warningGroup.transform.Find("Warning").GetComponent<Button>());
+        Button warningButton = warningGroup.transform.Find("Warning").GetComponent<Button>();
         warningButton.onClick.AddListener(OnWarningClick);
 
         // The tracker stays stopped until a recognize step starts it.
@@ -510,7 +510,7 @@ public class VuforiaManagerScript : MonoBehaviour, StepListener, Assets.Scripts.
         }
         else if (DimensionOverlayStep.TYPE == currentStep.GetType())
         {
-            DimensionOverlayStep dimensionStep = ((DimensionOverlayStep)currentStep);
+            DimensionOverlayStep dimensionStep = (DimensionOverlayStep)currentStep;
             if (isStepForward)
             {
                 // Values resolve only on forward entry. After a side switch or tracking loss, the
