@@ -14,10 +14,10 @@ public class Equation
     // Lower number has lower priority.  Multiplication and division before addition and subtraction.
     private static readonly Dictionary<int, int> OperatorPriority = new Dictionary<int, int>
     {
-        { '*', 5 },
-        { '/', 5 },
-        { '+', 4 },
-        { '-', 4 }
+        { '*', HighestPriority },
+        { '/', HighestPriority },
+        { '+', LowestPriority },
+        { '-', LowestPriority }
     };
         
     private const int LowestPriority  = 4;
