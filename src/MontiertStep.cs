@@ -27,12 +27,12 @@ public class MontiertStep : Step
         stringProvider.LocalizeString(ref description);
         
         string poaString = jsonObject["point_of_adjustment"].Value;
-        string socketRotation = jsonObject["screwdriver_orientation"].Value;
+        string screwdriverOrientationString = jsonObject["screwdriver_orientation"].Value;
         string leftCorr = jsonObject["left_corrections"].Value;
         string rightCorr = jsonObject["right_corrections"].Value;
 
         pointOfAdjustment = parseVector(poaString);
-        screwdriverOrientation = parseVector(socketRotation);
+        screwdriverOrientation = parseVector(screwdriverOrientationString);
         leftCorrection = parseVector(leftCorr);
         rightCorrection = parseVector(rightCorr);
     }
