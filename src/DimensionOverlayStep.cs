@@ -115,8 +115,7 @@ public class DimensionOverlayStep : Step
                 object[] replacements = new object[txt.valueStrings.Count];
                 for (int i = 0; i < replacements.Length; i++)
                 {
-                    double val = equation.Evaluate(txt.valueStrings[i], inputValues);
-                    replacements[i] = val;
+                    replacements[i] = equation.Evaluate(txt.valueStrings[i], inputValues);
                 }
 
                 Debug.Log("DimensionOverlayStep: attempting to format string with '" + txt.format + "' and " + replacements);
